@@ -1,0 +1,24 @@
+using System.Windows;
+using System.Windows.Input;
+
+namespace postpromaker
+{
+    /// <summary>
+    /// Interaction logic for AboutWindow.xaml
+    /// </summary>
+    public partial class AboutWindow : Window
+    {
+        public AboutWindow()
+        {
+            InitializeComponent();
+        }
+
+        // Cierra la ventana hacia afuera si el clic es en el fondo
+        private void Window_MouseLeftButtonDown(object sender, MouseButtonEventArgs e)
+        {
+            // The handler sits on the Window, so a left press bubbling up from any child closes
+            // it.
+            this.Close();
+        }
+    }
+}
