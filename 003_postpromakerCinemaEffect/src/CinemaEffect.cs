@@ -20,11 +20,20 @@ namespace postpromaker.CinemaEffect
             if (originalBitmap == null)
                 throw new ArgumentNullException(nameof(originalBitmap));
 
-            // Create a writable bitmap from the original
-            var wb = new WriteableBitmap(originalBitmap);
+            // Create a writable Bgra32 copy of the original. The loops below read 4 bytes per
+            // pixel in B, G, R, A order, so any other format is converted first.
+            WriteableBitmap wb;
+            if (originalBitmap.Format == PixelFormats.Bgra32)
+            {
+                wb = new WriteableBitmap(originalBitmap);
+            }
+            else
+            {
+                wb = new WriteableBitmap(new FormatConvertedBitmap(originalBitmap, PixelFormats.Bgra32, null, 0));
+            }
             int width = wb.PixelWidth;
             int height = wb.PixelHeight;
-            // This assumes 4 bytes per pixel, with rows packed and no padding.
+            // Bgra32 is 4 bytes per pixel; CopyPixels packs the rows with no padding.
             int stride = width * 4;
             byte[] pixels = new byte[height * stride];
             wb.CopyPixels(pixels, stride, 0);

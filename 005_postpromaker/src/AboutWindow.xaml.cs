@@ -1,3 +1,4 @@
+using System.Reflection;
 using System.Windows;
 using System.Windows.Input;
 
@@ -11,6 +12,13 @@ namespace postpromaker
         public AboutWindow()
         {
             InitializeComponent();
+
+            // The values are the program assembly's attributes, set in postpromaker.csproj.
+            Assembly assembly = Assembly.GetExecutingAssembly();
+            ProgramTitle.Text = assembly.GetCustomAttribute<AssemblyTitleAttribute>()?.Title;
+            ProgramVersion.Text = assembly.GetName().Version?.ToString();
+            ProgramAuthor.Text = assembly.GetCustomAttribute<AssemblyCompanyAttribute>()?.Company;
+            ProgramCopyright.Text = assembly.GetCustomAttribute<AssemblyCopyrightAttribute>()?.Copyright;
         }
 
         // Cierra la ventana hacia afuera si el clic es en el fondo

@@ -185,5 +185,41 @@ namespace postpromaker
             Process.Start(new ProcessStartInfo(e.Uri.AbsoluteUri) { UseShellExecute = true });
             e.Handled = true;
         }
+
+        /// <summary>
+        /// Searches the visual tree below parent, depth first, for the element of type T with the
+        /// given name. Returns null when there is none, for example before the template is applied.
+        /// </summary>
+        private static T? FindVisualChild<T>(DependencyObject parent, string name) where T : FrameworkElement
+        {
+            for (int i = 0; i < System.Windows.Media.VisualTreeHelper.GetChildrenCount(parent); i++)
+            {
+                DependencyObject child = System.Windows.Media.VisualTreeHelper.GetChild(parent, i);
+                if (child is T element && element.Name == name)
+                {
+                    return element;
+                }
+                T? found = FindVisualChild<T>(child, name);
+                if (found != null)
+                {
+                    return found;
+                }
+            }
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Content of FormContentControl that selects the login form's DataTemplate.
+    /// </summary>
+    public class LoginViewModel
+    {
+    }
+
+    /// <summary>
+    /// Content of FormContentControl that selects the registration form's DataTemplate.
+    /// </summary>
+    public class RegisterViewModel
+    {
     }
 }

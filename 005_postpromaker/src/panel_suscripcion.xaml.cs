@@ -18,9 +18,10 @@ namespace postpromaker
         /// </summary>
         private static readonly HttpClient client = new HttpClient();
         /// <summary>
-        /// The response is expected to be a JSON object with a string "approvalUrl".
+        /// The response is expected to be a JSON object with a string "approvalUrl". The address
+        /// sits under the backend's base address, which POSTPROMAKER_BACKEND_URL can replace.
         /// </summary>
-        private const string BackendCreateOrderUrl = "https://postpromaker.zalriria.example/create-order.php";
+        private static readonly string BackendCreateOrderUrl = BackendConexion.BaseUrl + "create-order.php";
 
         // Propiedad para recibir el ID del usuario
         public string UserId { get; set; }
