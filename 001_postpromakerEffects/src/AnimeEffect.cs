@@ -167,6 +167,8 @@ namespace postpromaker.Effects
 
             // Write back processed pixels
             System.Runtime.InteropServices.Marshal.Copy(resultData, 0, result.BackBuffer, resultData.Length);
+            // This is the bitmap that is shown, so the changed back buffer is marked for display.
+            result.AddDirtyRect(new System.Windows.Int32Rect(0, 0, width, height));
 
             result.Unlock();
             return result;

@@ -268,6 +268,8 @@ namespace postpromaker.Effects
             }
 
             Marshal.Copy(basePixels, 0, blended.BackBuffer, basePixels.Length);
+            // This is the bitmap that is shown, so the changed back buffer is marked for display.
+            blended.AddDirtyRect(new Int32Rect(0, 0, width, height));
             blended.Unlock();
             return blended;
         }

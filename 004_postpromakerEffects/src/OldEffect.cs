@@ -1,4 +1,5 @@
 using System;
+using System.Windows;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using System.Windows.Media.Effects;
@@ -189,6 +190,8 @@ namespace postpromaker.Effects
             }
 
             Marshal.Copy(pixels, 0, bitmap.BackBuffer, pixels.Length);
+            // This is the bitmap that is shown, so the changed back buffer is marked for display.
+            bitmap.AddDirtyRect(new Int32Rect(0, 0, width, height));
             bitmap.Unlock();
 
             return bitmap;

@@ -468,12 +468,13 @@ namespace postpromaker
                             int height = (int)(_originalBitmap.PixelHeight + offset * 2);
 
                             RenderTargetBitmap renderTargetBitmap = new RenderTargetBitmap(
-                                width, height, _originalBitmap.DpiX, _originalBitmap.DpiY, PixelFormats.Pbgra32);
+                                width, height, 96, 96, PixelFormats.Pbgra32);
 
                             DrawingVisual drawingVisual = new DrawingVisual();
                             using (DrawingContext drawingContext = drawingVisual.RenderOpen())
                             {
-                                // The image is drawn at its pixel width and height, placed inside
+                                // At 96 DPI one unit is one pixel, so the image is drawn at its
+                                // pixel width and height whatever DPI the file has, placed inside
                                 // the margin so the effect has room to spread on all four sides.
                                 drawingContext.DrawImage(_originalBitmap, new Rect(offset, offset, _originalBitmap.PixelWidth, _originalBitmap.PixelHeight));
                             }

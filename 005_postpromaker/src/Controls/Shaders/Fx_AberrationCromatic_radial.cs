@@ -27,6 +27,13 @@ namespace postpromaker.Controls.Shaders
                 return originalImage;
             }
 
+            // The loop below reads 4 bytes per pixel in B, G, R, A order, so any other format is
+            // converted first.
+            if (originalImage.Format != PixelFormats.Bgra32)
+            {
+                originalImage = new FormatConvertedBitmap(originalImage, PixelFormats.Bgra32, null, 0);
+            }
+
             // Ajustar la intensidad para que sea más sutil a porcentajes bajos
             int smallestDimension = Math.Min(originalImage.PixelWidth, originalImage.PixelHeight);
             // The 1.5 power keeps low values subtle: 50% gives about 0.354 of full strength, 100%
@@ -41,8 +48,7 @@ namespace postpromaker.Controls.Shaders
 
             int width = originalImage.PixelWidth;
             int height = originalImage.PixelHeight;
-            // Assumes the source is 4 bytes per pixel; CopyPixels into this stride fails for
-            // formats of another size.
+            // Bgra32 is 4 bytes per pixel; CopyPixels packs the rows with no padding.
             int stride = width * 4; // 4 bytes por píxel (BGRA)
 
             // Inicializar arreglo de píxeles de origen

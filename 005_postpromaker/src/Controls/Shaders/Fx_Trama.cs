@@ -18,6 +18,17 @@ namespace postpromaker.Controls.Shaders
                 return null;
             }
 
+            // The loop below reads 4 bytes per pixel in B, G, R, A order, so any other format is
+            // converted first.
+            if (baseBitmap.Format != PixelFormats.Bgra32)
+            {
+                baseBitmap = new FormatConvertedBitmap(baseBitmap, PixelFormats.Bgra32, null, 0);
+            }
+            if (blendBitmap.Format != PixelFormats.Bgra32)
+            {
+                blendBitmap = new FormatConvertedBitmap(blendBitmap, PixelFormats.Bgra32, null, 0);
+            }
+
             // Convertir las imágenes a arreglos de bytes
             int width = baseBitmap.PixelWidth;
             int height = baseBitmap.PixelHeight;
