@@ -86,7 +86,7 @@ namespace postpromaker.Effects
             {
                 for (int x = 0; x < width; x++)
                 {
-                    double rSum = 0, gSum = 0, bSum = 0;
+                    double bSum = 0, gSum = 0, rSum = 0;
                     int count = 0;
 
                     // Neighbours outside the image are skipped rather than clamped, so edge pixels
@@ -100,21 +100,19 @@ namespace postpromaker.Effects
                         if (nx >= 0 && nx < width && ny >= 0 && ny < height)
                         {
                             int index = ny * stride + nx * 4;
-                            rSum += pixels[index];
+                            bSum += pixels[index];
                             gSum += pixels[index + 1];
-                            bSum += pixels[index + 2];
+                            rSum += pixels[index + 2];
                             count++;
                         }
                     }
 
                     int id = y * stride + x * 4;
                     // Count is at least 1, because the centre pixel is always inside the image, so
-                    // this never divides by zero. The sums are named r, g, b, but in Bgra32 the
-                    // bytes are blue, green, red; every channel gets the same treatment, so the
-                    // order makes no difference.
-                    output[id] = (byte)(rSum / count);
+                    // this never divides by zero.
+                    output[id] = (byte)(bSum / count);
                     output[id + 1] = (byte)(gSum / count);
-                    output[id + 2] = (byte)(bSum / count);
+                    output[id + 2] = (byte)(rSum / count);
                     output[id + 3] = pixels[id + 3]; // Keep alpha
                 }
             }

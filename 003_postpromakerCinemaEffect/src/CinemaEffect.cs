@@ -46,18 +46,18 @@ namespace postpromaker.CinemaEffect
             // 125 maps to 115/230*255 = 127.5, which rounds to 128.
             double range = inWhite - inBlack;
 
-            // The same mapping is applied to each of the three colour bytes, so the r/g/b names
-            // here need not match the BGRA byte order. Byte 3 (alpha) is never touched.
+            // The same mapping is applied to each of the three colour bytes. Byte 3 (alpha) is
+            // never touched.
             for (int i = 0; i < pixels.Length; i += 4)
             {
-                byte r = pixels[i + 0];
+                byte b = pixels[i + 0];
                 byte g = pixels[i + 1];
-                byte b = pixels[i + 2];
+                byte r = pixels[i + 2];
                 // Preserve alpha
 
-                pixels[i + 0] = ApplyLevels(r, inBlack, inWhite, range);
+                pixels[i + 0] = ApplyLevels(b, inBlack, inWhite, range);
                 pixels[i + 1] = ApplyLevels(g, inBlack, inWhite, range);
-                pixels[i + 2] = ApplyLevels(b, inBlack, inWhite, range);
+                pixels[i + 2] = ApplyLevels(r, inBlack, inWhite, range);
             }
 
             // Task 2: Apply an overlay blend for the "Cinema" look.

@@ -48,15 +48,13 @@ namespace postpromaker.Controls.Shaders
             for (int i = 0; i < resultBitmapData.Length; i += 4)
             {
                 // Calcular valores normalizados (0-1) para cada canal
-                double baseB = baseBitmapData[i + 2] / 255.0;
+                double baseR = baseBitmapData[i + 2] / 255.0;
                 double baseG = baseBitmapData[i + 1] / 255.0;
-                // Byte 0 is named R and byte 2 B, but since every channel uses the same formula
-                // the swapped names do not change the output.
-                double baseR = baseBitmapData[i + 0] / 255.0;
+                double baseB = baseBitmapData[i + 0] / 255.0;
 
-                double effectB = effectBitmapData[i + 2] / 255.0;
+                double effectR = effectBitmapData[i + 2] / 255.0;
                 double effectG = effectBitmapData[i + 1] / 255.0;
-                double effectR = effectBitmapData[i + 0] / 255.0;
+                double effectB = effectBitmapData[i + 0] / 255.0;
 
                 // Aplicar la mezcla de trama
                 double newB = 1 - (1 - baseB) * (1 - effectB);
@@ -64,9 +62,9 @@ namespace postpromaker.Controls.Shaders
                 double newR = 1 - (1 - baseR) * (1 - effectR);
 
                 // Guardar valores en el resultado
-                resultBitmapData[i + 2] = (byte)(newB * 255);
+                resultBitmapData[i + 2] = (byte)(newR * 255);
                 resultBitmapData[i + 1] = (byte)(newG * 255);
-                resultBitmapData[i + 0] = (byte)(newR * 255);
+                resultBitmapData[i + 0] = (byte)(newB * 255);
                 // Alpha is taken from the base untouched; the blend image's alpha is ignored.
                 resultBitmapData[i + 3] = baseBitmapData[i + 3]; // Mantener el canal alpha de la base
             }
