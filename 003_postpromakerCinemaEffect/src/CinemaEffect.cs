@@ -38,7 +38,7 @@ namespace postpromaker.CinemaEffect
             byte[] pixels = new byte[height * stride];
             wb.CopyPixels(pixels, stride, 0);
 
-            // Task 1: Apply Levels adjustment
+            // Apply Levels adjustment
             // Input black point: 10, input white point: 240
             double inBlack = 10.0;
             double inWhite = 240.0;
@@ -60,7 +60,7 @@ namespace postpromaker.CinemaEffect
                 pixels[i + 2] = ApplyLevels(r, inBlack, inWhite, range);
             }
 
-            // Task 2: Apply an overlay blend for the "Cinema" look.
+            // Apply an overlay blend for the "Cinema" look.
             // Blend color: RGB (0, 0, 100) (pixels are stored in BGRA order)
             // Opacity: 20%
             byte blendR = 0, blendG = 0, blendB = 100;
