@@ -72,18 +72,16 @@ namespace postpromaker.Controls.Shaders
                 {
                     // Índice para el píxel actual
                     int indiceActual = (y * stride) + (x * 4);
-                    // Source and destination share a layout, so the same index applies to both.
-                    int indiceDestino = (y * stride) + (x * 4);
 
                     // Calcular la distancia desde el centro para aplicar mayor aberración en los bordes
-                    int distanceFromCenter = (int)(Math.Sqrt(Math.Pow(x - centerX, 2) + Math.Pow(y - centerY, 2)) / maxDistance * maxShift);
+                    int shift = (int)(Math.Sqrt(Math.Pow(x - centerX, 2) + Math.Pow(y - centerY, 2)) / maxDistance * maxShift);
 
                     // Aplicar aberración radial (desplazar más en los bordes)
-                    int rXDesplazado = x - distanceFromCenter;
+                    int rXDesplazado = x - shift;
                     // Red samples from the left and blue from the right. Example: a 1000x800 image
                     // at 100% has maxShift 32, so a corner pixel moves up to 32 px each way and
                     // the centre pixel does not move.
-                    int bXDesplazado = x + distanceFromCenter;
+                    int bXDesplazado = x + shift;
 
                     // Asegurar que estamos dentro de los límites (sin envoltura para evitar artefactos)
                     rXDesplazado = Math.Max(0, Math.Min(width - 1, rXDesplazado));
@@ -96,12 +94,12 @@ namespace postpromaker.Controls.Shaders
                     int bIndiceDesplazado = (y * stride) + (bXDesplazado * 4);
 
                     // Actualizar los arreglos de píxeles directamente sin crear referencias intermedias
-                    pixelesDestino[indiceDestino] = pixelesOrigen[bIndiceDesplazado];         // Canal B
+                    pixelesDestino[indiceActual] = pixelesOrigen[bIndiceDesplazado];         // Canal B
                     // Reads always come from the untouched source array, so shifted pixels never
                     // feed into later ones.
-                    pixelesDestino[indiceDestino + 1] = pixelesOrigen[indiceActual + 1];      // Canal G (sin cambios)
-                    pixelesDestino[indiceDestino + 2] = pixelesOrigen[rIndiceDesplazado + 2]; // Canal R
-                    pixelesDestino[indiceDestino + 3] = pixelesOrigen[indiceActual + 3];      // Canal Alpha (sin cambios)
+                    pixelesDestino[indiceActual + 1] = pixelesOrigen[indiceActual + 1];      // Canal G (sin cambios)
+                    pixelesDestino[indiceActual + 2] = pixelesOrigen[rIndiceDesplazado + 2]; // Canal R
+                    pixelesDestino[indiceActual + 3] = pixelesOrigen[indiceActual + 3];      // Canal Alpha (sin cambios)
                 }
             }
 
