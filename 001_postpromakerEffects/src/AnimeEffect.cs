@@ -24,24 +24,24 @@ namespace postpromaker.Effects
             }
 
             // Convert to a writable format
-            WriteableBitmap WritableImage;
+            WriteableBitmap writableImage;
             if (originalImage.Format == PixelFormats.Bgra32)
             {
-                WritableImage = new WriteableBitmap(originalImage);
+                writableImage = new WriteableBitmap(originalImage);
             }
             else
             {
-                WritableImage = new WriteableBitmap(new FormatConvertedBitmap(originalImage, PixelFormats.Bgra32, null, 0));
+                writableImage = new WriteableBitmap(new FormatConvertedBitmap(originalImage, PixelFormats.Bgra32, null, 0));
             }
 
             // Create a copy of the image to blur
-            WriteableBitmap blurredImage = new WriteableBitmap(WritableImage);
+            WriteableBitmap blurredImage = new WriteableBitmap(writableImage);
 
             // Apply blur effect to the copied image
             blurredImage = ApplyFastBlur(blurredImage, 20);
 
             // Blend the original image and the blurred image with screen mode
-            return BlendImages(WritableImage, blurredImage, 0.5);
+            return BlendImages(writableImage, blurredImage, 0.5);
         }
 
         public Effect? WpfEffect => null; // No WPF shader effect

@@ -512,8 +512,7 @@ namespace postpromaker
                     // or one typed by the user, gets PNG data.
                     if (extension == ".jpg" || extension == ".jpeg")
                     {
-                        encoder = new JpegBitmapEncoder();
-                        ((JpegBitmapEncoder)encoder).QualityLevel = 100;
+                        encoder = new JpegBitmapEncoder { QualityLevel = 100 };
                     }
                     else
                     {
