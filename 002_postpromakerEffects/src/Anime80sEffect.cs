@@ -37,8 +37,7 @@ namespace postpromaker.Effects
             }
             else
             {
-                var converted = new FormatConvertedBitmap(originalImage, PixelFormats.Bgra32, null, 0);
-                originalWriteableBitmap = new WriteableBitmap(converted);
+                originalWriteableBitmap = new WriteableBitmap(new FormatConvertedBitmap(originalImage, PixelFormats.Bgra32, null, 0));
             }
 
             // Prepare Soft light blur image
@@ -54,9 +53,7 @@ namespace postpromaker.Effects
             WriteableBitmap withSoftLight = BlendImages(originalWriteableBitmap, softLightWriteableBitmap, 0.2);
 
             // Blend noise image
-            WriteableBitmap finalImage = BlendWithSoftLight(withSoftLight, noiseWriteableBitmap, 0.5);
-
-            return finalImage;
+            return BlendWithSoftLight(withSoftLight, noiseWriteableBitmap, 0.5);
         }
 
         /// <summary>

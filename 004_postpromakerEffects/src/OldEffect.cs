@@ -47,9 +47,7 @@ namespace postpromaker.Effects
             WriteableBitmap sepiaImage = ApplySepia(levelAdjustedImage, 0.5);
 
             // 4. 加入晶粒感
-            WriteableBitmap finalImage = AddGrainyNoise(sepiaImage, 0.1);
-
-            return finalImage;
+            return AddGrainyNoise(sepiaImage, 0.1);
         }
 
         /// <summary>

@@ -37,7 +37,7 @@ namespace postpromaker
             // default icon.
             try
             {
-                string? exeDir = Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                string? exeDir = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
                 if (string.IsNullOrEmpty(exeDir))
                 {
